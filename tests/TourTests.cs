@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine's state is static: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class TourTests {
+	readonly StringWriter _output = new StringWriter();
+
+	public TourTests() {
+		Console.SetOut(_output);
+	}
+
+	// Runs the lines through the example's own command code, on a new tour unless one is given.
+	static Tour Play(string lines, Tour tour = null) {
+		tour = tour ?? new Tour();
+		foreach (string line in lines.Split('\n')) {
+			tour.Execute(line);
+		}
+		return tour;
+	}
+
+	static void AssertNear(Vector3 expected, Vector3 actual) {
+		Assert.True(Math.Abs(expected.x - actual.x) < 1e-3 && Math.Abs(expected.y - actual.y) < 1e-3 && Math.Abs(expected.z - actual.z) < 1e-3, expected + " != " + actual);
+	}
+
+	[Fact]
+	public void TapOnAShownPinGlidesThere() {
+		Tour tour = Play("pin A 0 1 0 0 60\npin B 0 1 10 0 50\nlink A B\nstart");
+		AssertNear(new Vector3(0, 1, 0), tour.Graph.Camera.transform.position);
+		Play("wait 1\nclick 512 384\nwait 2.5", tour);
+		AssertNear(new Vector3(0, 1, 10), tour.Graph.Camera.transform.position);
+		Assert.Equal(tour.Pins["B"], tour.Graph.CurrentPin);
+		Assert.Contains("pin changed: B", _output.ToString());
+	}
+}
