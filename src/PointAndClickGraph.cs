@@ -244,6 +244,9 @@ public class PointAndClickGraph : MonoBehaviour {
 		_pointAndClickMouse.Transition = true;
 
 		while (t < 1f) {
+			// t may overshoot 1 on the last frame; the curve and the lerps clamp it, so the glide
+			// ends on the destination's pose.
+			t += Time.deltaTime / time;
 			float eval = AnimationCurve.Evaluate(t);
 			Camera.transform.position = Vector3.Lerp(_startPosition, _destinationPosition, eval);
 			Camera.transform.rotation = Quaternion.Lerp(_startRotation, _destinationRotation, eval);
@@ -252,10 +255,6 @@ public class PointAndClickGraph : MonoBehaviour {
 			if (destination.UseCamFOV || CameraMode == ECameraMoveMode.Auto) {
 				Camera.fieldOfView = Mathf.Lerp(_startFOV, _destinationFOV, eval);
 			}
-
-			// t may overshoot 1 on the last frame, so the final pose is the curve value at the
-			// last t below 1.
-			t += Time.deltaTime / time;
 
 			yield return 0;
 		}

@@ -108,7 +108,7 @@ public class PointAndClickMouse : MonoBehaviour {
 		// Unwraps the smoothed yaw by 360 so it takes the short way; e.g. 350 toward target -5
 		// becomes -10 to -5.
 		while (Mathf.Abs(_rotationX - AbsoluteRotationX) > 180) {
-			_rotationX -= _rotationX > 0 ? 360 : -360;
+			_rotationX -= _rotationX > AbsoluteRotationX ? 360 : -360;
 		}
 
 		float oldRotationX = _rotationX;

@@ -85,13 +85,11 @@ public class PointAndClickPin : MonoBehaviour {
 		Vector3 pixelInsets = _pointAndClickGraph.Camera.WorldToScreenPoint(transform.position);
 		double sx = pixelInsets.x / Screen.width;
 		double sy = pixelInsets.y / Screen.height;
-		pixelInsets.x /= Screen.width;
-		pixelInsets.y /= Screen.height;
 
 		// Skips the first frame, before the cached position is valid.
 		if (!_firstFrame) {
 			if (Math.Abs(_lastScreenPosX - sx) >= _screenPitchX || Math.Abs(_lastScreenPosY - sy) >= _screenPitchY) {
-				PinTexture.transform.position = new Vector3(pixelInsets.x, pixelInsets.y, 0);
+				PinTexture.transform.position = new Vector3((float) sx, (float) sy, 0);
 				_lastScreenPosX = sx;
 				_lastScreenPosY = sy;
 			}
@@ -109,9 +107,8 @@ public class PointAndClickPin : MonoBehaviour {
 			}
 		}
 
-		// Shown only when linked from the current pin, outside Auto mode, in front of the camera
-		// and pins are enabled. x and y are already normalised here, so the pixel margins always
-		// pass.
+		// Shown only when linked from the current pin, outside Auto mode, in front of the camera,
+		// within 100 pixels of the screen and pins are enabled.
 		if (_pointAndClickGraph.CurrentPin != null && _pointAndClickGraph.CameraMode != PointAndClickGraph.ECameraMoveMode.Auto && _pointAndClickGraph.CurrentPin.LinkedPins.Contains(this) && pixelInsets.z >= 0 && FloatHelper.IsBetweenInclusive(pixelInsets.x, -100, Screen.width + 100) && FloatHelper.IsBetweenInclusive(pixelInsets.y, -100, Screen.height + 100) && PointAndClickGraph.ShowPins) {
 			if (PinTexture.color == Color.clear) {
 				ShowTextureIfNotBehind();

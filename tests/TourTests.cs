@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -34,5 +35,32 @@ public class TourTests {
 		AssertNear(new Vector3(0, 1, 10), tour.Graph.Camera.transform.position);
 		Assert.Equal(tour.Pins["B"], tour.Graph.CurrentPin);
 		Assert.Contains("pin changed: B", _output.ToString());
+	}
+
+	[Fact]
+	public void PinFarBesideTheScreenIsNotShown() {
+		Tour tour = Play("pin A 0 1 0 60 60 first\npin B 0 1 10 0 60\nlink A B\nstart\ndrag 300 300 500 300\nwait 2");
+		Assert.NotEqual(Color.clear, tour.Pins["B"].PinTexture.color);
+		// Locked snaps the view back to A's own yaw, which leaves B 60 degrees aside.
+		Play("mode Locked\nwait 0.1", tour);
+		Assert.Equal(Color.clear, tour.Pins["B"].PinTexture.color);
+	}
+
+	[Fact]
+	public void GlideEndsOnTheDestinationsPose() {
+		Tour tour = Play("pin A 0 1 0 0 60 first\npin B 0 1 10 30 50\nlink A B\nstart\nwait 1");
+		// Steps that don't add up to 1: the last one overshoots.
+		tour.Graph.CameraAnimationDuration = .45f;
+		Play("click 512 384\nwait 1", tour);
+		AssertNear(new Vector3(0, 1, 10), tour.Graph.Camera.transform.position);
+		AssertNear(new Vector3(0, 30, 0), tour.Graph.Camera.transform.eulerAngles);
+		Assert.Equal(50, tour.Graph.Camera.fieldOfView, 3);
+	}
+
+	[Fact]
+	public void SwipeOfMoreThanHalfATurnBetweenFramesEnds() {
+		Tour tour = Play("pin A 0 1 0 0 60 first\nstart");
+		Assert.True(Task.Run(() => Play("drag 0 300 7000 300\nwait 3", tour)).Wait(10000));
+		Assert.Equal(60, tour.Graph.Camera.transform.eulerAngles.y, 1);
 	}
 }
