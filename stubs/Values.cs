@@ -23,7 +23,7 @@ namespace UnityEngine {
 			this.z = z;
 		}
 
-		public static readonly Vector3 zero = new Vector3(0, 0, 0), left = new Vector3(-1, 0, 0), up = new Vector3(0, 1, 0);
+		public static readonly Vector3 zero = new Vector3(0, 0, 0), left = new Vector3(-1, 0, 0);
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
