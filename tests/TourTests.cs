@@ -74,11 +74,15 @@ public class TourTests {
 
 	// Job 2
 	[Fact]
-	public void TapOnAShownPinGlidesThere() {
-		Tour tour = Play(TwoPins);
+	public void TapOnAShownPinGlidesOntoItsPose() {
+		Tour tour = Play("pin A 0 1 0 0 60 first\npin B 0 1 10 30 50\nlink A B\nstart\nwait 1");
 		AssertNear(new Vector3(0, 1, 0), View(tour).position);
-		Play("wait 1\nclick 512 384\nwait 2.5", tour);
+		// Steps that don't add up to 1: the last one overshoots.
+		tour.Graph.CameraAnimationDuration = .45f;
+		Play("click 512 384\nwait 1", tour);
 		AssertNear(new Vector3(0, 1, 10), View(tour).position);
+		AssertNear(new Vector3(0, 30, 0), View(tour).eulerAngles);
+		Assert.Equal(50, tour.Graph.Camera.fieldOfView, 3);
 		Assert.Equal(tour.Pins["B"], tour.Graph.CurrentPin);
 		Assert.Equal(1, Printed("pin changed: B"));
 	}
@@ -89,17 +93,6 @@ public class TourTests {
 		Assert.Equal(tour.Pins["B"], tour.Graph.CurrentPin);
 		Assert.Equal(11.31, View(tour).eulerAngles.y, 2);
 		Assert.Equal(60, tour.Graph.Camera.fieldOfView);
-	}
-
-	[Fact]
-	public void GlideEndsOnTheDestinationsPose() {
-		Tour tour = Play("pin A 0 1 0 0 60 first\npin B 0 1 10 30 50\nlink A B\nstart\nwait 1");
-		// Steps that don't add up to 1: the last one overshoots.
-		tour.Graph.CameraAnimationDuration = .45f;
-		Play("click 512 384\nwait 1", tour);
-		AssertNear(new Vector3(0, 1, 10), View(tour).position);
-		AssertNear(new Vector3(0, 30, 0), View(tour).eulerAngles);
-		Assert.Equal(50, tour.Graph.Camera.fieldOfView, 3);
 	}
 
 	// Job 3
