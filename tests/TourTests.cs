@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Assets.Navigation.Scripts;
+using Assets.Scripts.BlueprintsViewer;
 using UnityEngine;
 using Xunit;
 
@@ -225,10 +226,15 @@ public class TourTests {
 	public void BlueprintClosesByInterestPointsAerialAndAutomatic() {
 		Tour tour = Play("pin A 0 1 0 0 60 first\nstart\nclick 109 618\nblueprint\nwait 0.1");
 		Assert.Contains("blueprint closed", Show(tour));
+		int closed = 0;
+		Action onClosed = () => closed++;
+		BlueprintsViewer.EventBlueprintClosed += onClosed;
 		Play("click 109 568\nblueprint\nwait 2\nclick 109 568\nwait 0.1", tour);
 		Assert.Contains("navigation PointAndClick,", Show(tour));
 		Assert.Contains("blueprint open", Show(tour));
 		Play("wait 2", tour);
+		BlueprintsViewer.EventBlueprintClosed -= onClosed;
+		Assert.Equal(1, closed);
 		Assert.Contains("blueprint closed", Show(tour));
 		AssertNear(new Vector3(0, 1, 0), View(tour).position);
 		Assert.Contains("navigation Aerial,", Show(Play("blueprint\nwait 2\nclick 109 618", tour)));
