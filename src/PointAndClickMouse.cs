@@ -65,7 +65,9 @@ public class PointAndClickMouse : MonoBehaviour {
 			rigidbody.freezeRotation = true;
 		}
 		// Reports a move at start, which starts the idle timer.
-		EventMoved();
+		if (EventMoved != null) {
+			EventMoved();
+		}
 	}
 
 	void Update() {
@@ -90,7 +92,9 @@ public class PointAndClickMouse : MonoBehaviour {
 				AbsoluteRotationX -= (Input.mousePosition.x - _oldMousePos.x) * SensitivityX;
 				AbsoluteRotationY += (Input.mousePosition.y - _oldMousePos.y) * SensitivityY;
 				_oldMousePos = Input.mousePosition;
-				EventMoved();
+				if (EventMoved != null) {
+					EventMoved();
+				}
 
 			}
 		} else if (Input.GetMouseButtonDown(0) && EventWouldLikeToMove != null && !mouseDownOnGui) {

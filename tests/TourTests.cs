@@ -147,6 +147,13 @@ public class TourTests {
 		Play("click 109 313\nwait 0.1", tour);
 		AssertNear(new Vector3(0, 60, 0), View(tour).eulerAngles);
 		Assert.Contains("control Touch", Show(tour));
+		// With no graph listening for moves, the gyro still turns the view.
+		new Tour();
+		PointAndClickGyro gyro = new GameObject("Lone").AddComponent<Camera>().gameObject.AddComponent<PointAndClickGyro>();
+		gyro.enabled = true;
+		Input.gyro.attitude = Quaternion.Euler(0, 30, 0);
+		PlayerLoop.Step(Tour.FrameTime);
+		Assert.Equal(0, Quaternion.Angle(Input.gyro.attitude * new Quaternion(0, 0, 1, 0), gyro.transform.localRotation), 0);
 	}
 
 	// Job 6

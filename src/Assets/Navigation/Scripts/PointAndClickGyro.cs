@@ -37,7 +37,7 @@ namespace Assets.Navigation.Scripts {
 			Quaternion attitude = Input.gyro.attitude * _ultimateRotationFix;
 			// Small attitude drift under the threshold, in degrees, does not count as user
 			// movement.
-			if (Mathf.Abs(Quaternion.Angle(transform.localRotation, attitude)) > MANUAL_MOVE_THRESHOLD) {
+			if (Mathf.Abs(Quaternion.Angle(transform.localRotation, attitude)) > MANUAL_MOVE_THRESHOLD && EventMoved != null) {
 				EventMoved();
 			}
 
