@@ -46,7 +46,6 @@ public class TourTests {
 		return tour.Graph.Camera.transform;
 	}
 
-	// Job 1
 	[Fact]
 	public void StartStandsOnTheFirstPinAndFadesInItsLinks() {
 		Tour tour = Play("pin A 0 1 0 0 60\npin B 0 1 5 0 60 first\npin C 0 1 15 0 60\nlink B C\nstart\nwait 1");
@@ -73,7 +72,6 @@ public class TourTests {
 		Assert.Equal(64, Play("screen 1024 768 480\npin A 0 1 0 0 60\nstart").Pins["A"].PinTexture.pixelInset.width, 3);
 	}
 
-	// Job 2
 	[Fact]
 	public void TapOnAShownPinGlidesOntoItsPose() {
 		Tour tour = Play("pin A 0 1 0 0 60 first\npin B 0 1 10 30 50\nlink A B\nstart\nwait 1");
@@ -96,7 +94,6 @@ public class TourTests {
 		Assert.Equal(60, tour.Graph.Camera.fieldOfView);
 	}
 
-	// Job 3
 	[Fact]
 	public void OnlyLinkedPinsInFrontFadeInAfterHalfASecondAndFadeOutOnDrag() {
 		Tour tour = Play("pin A 0 1 0 0 60 first\npin B 0 1 10 0 60\npin C 2 1 10 0 60\npin D 0 1 -10 0 60\nlink A B\nlink A D\nstart\nwait 0.4");
@@ -118,7 +115,6 @@ public class TourTests {
 		Assert.Equal(Color.clear, tour.Pins["B"].PinTexture.color);
 	}
 
-	// Job 4
 	[Fact]
 	public void DragTurnsTheViewButNotFromTheMenuNorWhenLocked() {
 		Tour tour = Play("pin A 0 1 0 0 60 first\nstart\ndrag 500 300 300 300\ndrag 500 300 500 1000\nwait 2");
@@ -136,7 +132,6 @@ public class TourTests {
 		Assert.Equal(60, View(tour).eulerAngles.y, 1);
 	}
 
-	// Job 5
 	[Fact]
 	public void ImmersiveHandsTheViewToTheGyroAndTactileGivesItBack() {
 		Tour tour = Play("pin A 0 1 0 0 60 first\nstart\ndrag 500 300 300 300\nwait 2\nclick 109 263\ngyro 0 30 0\nwait 0.1");
@@ -156,7 +151,6 @@ public class TourTests {
 		Assert.Equal(0, Quaternion.Angle(Input.gyro.attitude * new Quaternion(0, 0, 1, 0), gyro.transform.localRotation), 0);
 	}
 
-	// Job 6
 	[Fact]
 	public void AutomaticGlidesToALinkedPin() {
 		Tour tour = Play(TwoPins + "click 109 480\nwait 4.5");
@@ -170,7 +164,6 @@ public class TourTests {
 		Assert.Contains("> wait 15\npin changed: B\npin changed: C\npin changed: B\n", _output.ToString());
 	}
 
-	// Job 7
 	[Fact]
 	public void IdleStartsTheTourOnlyAfterTheDelaySinceTheLastMove() {
 		Tour tour = Play("pin A 0 1 0 0 60 first\nstart\nidle 2\ndrag 500 300 400 300\nwait 1.5\ndrag 500 300 400 300\nwait 1");
@@ -189,14 +182,12 @@ public class TourTests {
 		Assert.Contains("navigation PointAndClick,", Show(Play("idle 1\ndrag 500 300 400 300\nwait 2", tour)));
 	}
 
-	// Job 8
 	[Fact]
 	public void PressDuringTheTourReturnsToPointAndClick() {
 		Tour tour = Play(TwoPins + "click 109 480\nwait 0.5\nclick 600 200\nwait 0.1");
 		Assert.Contains("navigation PointAndClick, camera Free", Show(tour));
 	}
 
-	// Job 9
 	[Fact]
 	public void AerialShowsTheAerialCameraHidesPinsAndLocksTheDrag() {
 		Tour tour = Play(TwoPins + "wait 1\nclick 109 618\ndrag 500 300 300 300\nwait 1");
@@ -206,7 +197,6 @@ public class TourTests {
 		AssertNear(Vector3.zero, View(tour).eulerAngles);
 	}
 
-	// Job 10
 	[Fact]
 	public void GroundPlaneTapOnAPinEntersPointAndClickThere() {
 		Tour tour = Play("pin A 0 1 0 0 60 first\npin B 0 1 10 0 60\nstart\nclick 109 518\nwait 0.2");
@@ -218,7 +208,6 @@ public class TourTests {
 		Assert.Contains("navigation PointAndClick, camera Free, control Touch, pin B\n", Show(tour));
 	}
 
-	// Job 11
 	[Fact]
 	public void MenuLightsTheButtonsOfTheCurrentModes() {
 		Tour tour = Play("pin A 0 1 0 0 60 first\nstart");
@@ -228,7 +217,6 @@ public class TourTests {
 		Assert.Contains("menu: Automatic, Tactile\n", Show(Play("click 109 480\nwait 0.1", tour)));
 	}
 
-	// Job 12
 	[Fact]
 	public void BlueprintClosesByInterestPointsAerialAndAutomatic() {
 		Tour tour = Play("pin A 0 1 0 0 60 first\nstart\nclick 109 618\nblueprint\nwait 0.1");
@@ -253,7 +241,6 @@ public class TourTests {
 		Assert.Contains("blueprint closed", Show(tour));
 	}
 
-	// Job 13
 	[Fact]
 	public void LinksAreAddedOnceAndRemovedOneOrAll() {
 		Tour tour = Play("pin A 0 1 0 0 60\npin B 0 1 5 0 60\npin C 0 1 9 0 60\nlink A B\nlink A B\nlink A C\nlink B A\nlink C A\nunlink A C\nstart");
@@ -262,7 +249,6 @@ public class TourTests {
 		Assert.True(tour.Pins.Values.All(p => p.LinkedPins.Count == 0));
 	}
 
-	// Job 14
 	[Fact]
 	public void ChangeCameraModeJumpsToItsDestinationOnce() {
 		Tour tour = Play("pin A 0 1 0 0 60 first\npin B 0 1 10 90 60\nstart\nmode Locked B\nmode Free B\nmode Auto");
@@ -271,7 +257,6 @@ public class TourTests {
 		Assert.Contains("camera Auto, control Touch, pin B", Show(tour));
 	}
 
-	// Job 15
 	[Fact]
 	public void TapOnASceneSwitchingPinLoadsItsLevel() {
 		Tour tour = Play("pin A 0 1 0 0 60 first\npin S 0 1 10 0 60 level Cellar\nlink A S\nstart\nwait 1\nclick 512 384\nwait 2.5");
@@ -279,7 +264,6 @@ public class TourTests {
 		Assert.Equal(tour.Pins["A"], tour.Graph.CurrentPin);
 	}
 
-	// Job 16
 	[Fact]
 	public void FramesGoThroughTheSharedSaturationOrTheEffectsOwn() {
 		Tour tour = Play("pin A 0 1 0 0 60 first\nstart\nsaturation 0.4\nwait 0.1");
