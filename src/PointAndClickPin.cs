@@ -82,9 +82,9 @@ public class PointAndClickPin : MonoBehaviour {
 
 	void Update() {
 
-		Vector3 pixelInsets = _pointAndClickGraph.Camera.WorldToScreenPoint(transform.position);
-		double sx = pixelInsets.x / Screen.width;
-		double sy = pixelInsets.y / Screen.height;
+		Vector3 screenPoint = _pointAndClickGraph.Camera.WorldToScreenPoint(transform.position);
+		double sx = screenPoint.x / Screen.width;
+		double sy = screenPoint.y / Screen.height;
 
 		// Skips the first frame, before the cached position is valid.
 		if (!_firstFrame) {
@@ -109,7 +109,7 @@ public class PointAndClickPin : MonoBehaviour {
 
 		// Shown only when linked from the current pin, outside Auto mode, in front of the camera,
 		// within 100 pixels of the screen and pins are enabled.
-		if (_pointAndClickGraph.CurrentPin != null && _pointAndClickGraph.CameraMode != PointAndClickGraph.ECameraMoveMode.Auto && _pointAndClickGraph.CurrentPin.LinkedPins.Contains(this) && pixelInsets.z >= 0 && FloatHelper.IsBetweenInclusive(pixelInsets.x, -100, Screen.width + 100) && FloatHelper.IsBetweenInclusive(pixelInsets.y, -100, Screen.height + 100) && PointAndClickGraph.ShowPins) {
+		if (_pointAndClickGraph.CurrentPin != null && _pointAndClickGraph.CameraMode != PointAndClickGraph.ECameraMoveMode.Auto && _pointAndClickGraph.CurrentPin.LinkedPins.Contains(this) && screenPoint.z >= 0 && FloatHelper.IsBetweenInclusive(screenPoint.x, -100, Screen.width + 100) && FloatHelper.IsBetweenInclusive(screenPoint.y, -100, Screen.height + 100) && PointAndClickGraph.ShowPins) {
 			if (PinTexture.color == Color.clear) {
 				ShowTextureIfNotBehind();
 			} else if (!_fading) {
@@ -168,12 +168,10 @@ public class PointAndClickPin : MonoBehaviour {
 	}
 
 	internal void ShowTextureIfNotBehind() {
-		Vector3 pixelInsets = _pointAndClickGraph.Camera.WorldToScreenPoint(transform.position);
-		float rightEdge = Screen.width;
-		float topEdge = Screen.height;
+		Vector3 screenPoint = _pointAndClickGraph.Camera.WorldToScreenPoint(transform.position);
 
 		// Unlike Update, this check needs the pin strictly inside the screen in pixels.
-		if (pixelInsets.z < 0 || !FloatHelper.IsBetweenInclusive(pixelInsets.x, 0, rightEdge) || !FloatHelper.IsBetweenInclusive(pixelInsets.y, 0, topEdge) || !PointAndClickGraph.ShowPins) {
+		if (screenPoint.z < 0 || !FloatHelper.IsBetweenInclusive(screenPoint.x, 0, Screen.width) || !FloatHelper.IsBetweenInclusive(screenPoint.y, 0, Screen.height) || !PointAndClickGraph.ShowPins) {
 			PinTexture.color = Color.clear;
 		} else if (!_fading) {
 			StartCoroutine(AsyncShowTexture());
