@@ -78,7 +78,7 @@ public class PointAndClickMouse : MonoBehaviour {
 
 		if (Input.GetMouseButtonDown(0)) {
 			// A press that starts over a GUI element never begins a drag.
-			mouseDownOnGui = FindObjectsOfType<AGUIProvider>().ToList().Any(provider => provider.IsMouseOnGUI());
+			mouseDownOnGui = FindObjectsOfType<AGUIProvider>().Any(provider => provider.IsMouseOnGUI());
 		}
 
 		if (!PointAndClickGraph.IsShowingOptions && !PointAndClickGraph.MustDisableMouse && !LockCamera) {

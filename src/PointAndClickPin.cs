@@ -99,7 +99,7 @@ public class PointAndClickPin : MonoBehaviour {
 		if (Input.GetMouseButton(0)) {
 			// Dragging the view outside GUI fades pins out and skips the visibility checks for
 			// that frame.
-			if (FindObjectsOfType<AGUIProvider>().ToList().All(provider => !provider.IsMouseOnGUI())) {
+			if (FindObjectsOfType<AGUIProvider>().All(provider => !provider.IsMouseOnGUI())) {
 				if (!_fading) {
 					StartCoroutine(AsyncHideTexture());
 				}
@@ -123,7 +123,7 @@ public class PointAndClickPin : MonoBehaviour {
 	void OnGUI() {
 		// A click only counts on a visible pin with options closed, mouse enabled and no GUI under
 		// the cursor.
-		if (Event.current.type != EventType.MouseDown || !Input.GetMouseButtonDown(0) || PinTexture.color == Color.clear || !PinTexture.HitTest(Input.mousePosition) || PointAndClickGraph.IsShowingOptions || PointAndClickGraph.MustDisableMouse || FindObjectsOfType<AGUIProvider>().ToList().Any(provider => provider.IsMouseOnGUI())) {
+		if (Event.current.type != EventType.MouseDown || !Input.GetMouseButtonDown(0) || PinTexture.color == Color.clear || !PinTexture.HitTest(Input.mousePosition) || PointAndClickGraph.IsShowingOptions || PointAndClickGraph.MustDisableMouse || FindObjectsOfType<AGUIProvider>().Any(provider => provider.IsMouseOnGUI())) {
 			return;
 		}
 
