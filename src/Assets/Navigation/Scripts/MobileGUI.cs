@@ -90,11 +90,11 @@ namespace Assets.Navigation.Scripts
       // The inset is measured from the menu origin in design units, so both are added before
       // scaling. With the defaults at factor 1.4 the first button sits at (61.6, 182).
       Vector2 pos = (ButtonsInset + MenuPos) * dpiFactor;
-      foreach (var pair in new[] { AerialButton, InterestPointsButton, GroundPlaneButton, AutomaticButton })
+      foreach (var button in new[] { AerialButton, InterestPointsButton, GroundPlaneButton, AutomaticButton })
       {
-        pair.Texture        = new GameObject("GUI Nav Mode Button").AddComponent<GUITexture>();
-        pair.Texture.transform.PrepareForGUI(2.0f);
-        pair.Texture.PrepareForAlignment(pair.Normal, GUITextureExtension.EAlignment.TopLeft, pos, buttonsSize);
+        button.Texture        = new GameObject("GUI Nav Mode Button").AddComponent<GUITexture>();
+        button.Texture.transform.PrepareForGUI(2.0f);
+        button.Texture.PrepareForAlignment(button.Normal, GUITextureExtension.EAlignment.TopLeft, pos, buttonsSize);
         // The spacing is scaled too, so the gap keeps its proportion to the button height.
         pos.y += buttonsSize.y + ButtonsSpacing * dpiFactor;
       }
@@ -105,11 +105,11 @@ namespace Assets.Navigation.Scripts
 
       buttonsSize = ModeButtonsSize * dpiFactor;
       pos = (ModeButtonsInset + ModeMenuPos) * dpiFactor;
-      foreach (var pair in new[] { TactileButton, ImmersiveButton })
+      foreach (var button in new[] { TactileButton, ImmersiveButton })
       {
-        pair.Texture = new GameObject("GUI Control Mode Button").AddComponent<GUITexture>();
-        pair.Texture.transform.PrepareForGUI(2.0f);
-        pair.Texture.PrepareForAlignment(pair.Normal, GUITextureExtension.EAlignment.TopLeft, pos, buttonsSize);
+        button.Texture = new GameObject("GUI Control Mode Button").AddComponent<GUITexture>();
+        button.Texture.transform.PrepareForGUI(2.0f);
+        button.Texture.PrepareForAlignment(button.Normal, GUITextureExtension.EAlignment.TopLeft, pos, buttonsSize);
         pos.y += buttonsSize.y + ButtonsSpacing * dpiFactor;
       }
     }
@@ -305,12 +305,12 @@ namespace Assets.Navigation.Scripts
 
     private void OnShouldSwitchToAutoMode()
     {
-      var currentMode    = _navigationManager.CurrentNavigationMode;
-      var autoModeActive = _navigationManager.EnabledNavigationModes().Contains(NavigationManager.ENavigationMode.PointAndClickAuto);
+      var currentMode     = _navigationManager.CurrentNavigationMode;
+      var autoModeEnabled = _navigationManager.EnabledNavigationModes().Contains(NavigationManager.ENavigationMode.PointAndClickAuto);
 
       // The switch to auto mode only happens from PointAndClick, only when auto mode is among the
       // enabled modes, and never while a blueprint is open.
-      if ((currentMode != NavigationManager.ENavigationMode.PointAndClick) || !autoModeActive || _blueprintsViewer.IsShowingBlueprint)
+      if ((currentMode != NavigationManager.ENavigationMode.PointAndClick) || !autoModeEnabled || _blueprintsViewer.IsShowingBlueprint)
         return;
 
       _groundPlaneModeEnabled = false;
