@@ -56,73 +56,73 @@ public class Tour {
 	}
 
 	public void Execute(string line) {
-		string[] w = line.Split((char[]) null, StringSplitOptions.RemoveEmptyEntries);
-		if (w.Length == 0) {
+		string[] words = line.Split((char[]) null, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0) {
 			return;
 		}
 		Console.WriteLine("> " + line.Trim());
 		try {
 			// Scene lines only come before start; of the commands, only the links may.
-			bool sceneLine = w[0] == "screen" || w[0] == "pin" || w[0] == "start";
-			if (_started ? sceneLine : !sceneLine && !w[0].Contains("link")) {
+			bool sceneLine = words[0] == "screen" || words[0] == "pin" || words[0] == "start";
+			if (_started ? sceneLine : !sceneLine && !words[0].Contains("link")) {
 				throw new FormatException();
 			}
-			switch (w[0]) {
+			switch (words[0]) {
 				case "screen":
-					Screen.width = int.Parse(w[1]);
-					Screen.height = int.Parse(w[2]);
-					Screen.dpi = Number(w[3]);
-					SystemInfo.deviceModel = w.Length > 4 ? w[4] : "PC";
+					Screen.width = int.Parse(words[1]);
+					Screen.height = int.Parse(words[2]);
+					Screen.dpi = Number(words[3]);
+					SystemInfo.deviceModel = words.Length > 4 ? words[4] : "PC";
 					break;
 				case "pin":
-					AddPin(w);
+					AddPin(words);
 					break;
 				case "start":
 					Start();
 					break;
 				case "link":
-					Graph.AddLink(Pins[w[1]], Pins[w[2]]);
+					Graph.AddLink(Pins[words[1]], Pins[words[2]]);
 					break;
 				case "unlink":
-					Graph.RemoveLink(Pins[w[1]], Pins[w[2]]);
+					Graph.RemoveLink(Pins[words[1]], Pins[words[2]]);
 					break;
 				case "unlinkall":
-					Graph.RemoveLinks(Pins[w[1]]);
+					Graph.RemoveLinks(Pins[words[1]]);
 					break;
 				case "wait":
-					Wait(Number(w[1]));
+					Wait(Number(words[1]));
 					break;
 				case "click":
-					Press(Number(w[1]), Number(w[2]));
+					Press(Number(words[1]), Number(words[2]));
 					Release();
 					break;
 				case "drag":
-					Press(Number(w[1]), Number(w[2]));
+					Press(Number(words[1]), Number(words[2]));
 					for (int i = 1; i <= 10; i++) {
-						Input.mousePosition = Vector3.Lerp(Input.mousePosition, new Vector3(Number(w[3]), Number(w[4]), 0), 1f / (11 - i));
+						Input.mousePosition = Vector3.Lerp(Input.mousePosition, new Vector3(Number(words[3]), Number(words[4]), 0), 1f / (11 - i));
 						PlayerLoop.Step(FrameTime);
 					}
 					Release();
 					break;
 				case "gyro":
-					Input.gyro.attitude = Quaternion.Euler(Number(w[1]), Number(w[2]), Number(w[3]));
+					Input.gyro.attitude = Quaternion.Euler(Number(words[1]), Number(words[2]), Number(words[3]));
 					break;
 				case "mode":
-					Graph.ChangeCameraMode((PointAndClickGraph.ECameraMoveMode) Enum.Parse(typeof(PointAndClickGraph.ECameraMoveMode), w[1]), false, w.Length > 2 ? Pins[w[2]] : null);
+					Graph.ChangeCameraMode((PointAndClickGraph.ECameraMoveMode) Enum.Parse(typeof(PointAndClickGraph.ECameraMoveMode), words[1]), false, words.Length > 2 ? Pins[words[2]] : null);
 					break;
 				case "idle":
-					Graph.SwitchToAutoModeEnabled = w[1] != "off";
-					Graph.SwitchToAutoModeDelay = Graph.SwitchToAutoModeEnabled ? Number(w[1]) : 0;
+					Graph.SwitchToAutoModeEnabled = words[1] != "off";
+					Graph.SwitchToAutoModeDelay = Graph.SwitchToAutoModeEnabled ? Number(words[1]) : 0;
 					break;
 				case "blueprint":
 					Blueprints.ShowBlueprint();
 					break;
 				case "saturation":
-					Saturation.UseOwnSetting = w[1] == "own";
+					Saturation.UseOwnSetting = words[1] == "own";
 					if (Saturation.UseOwnSetting) {
-						Saturation.Ratio = Number(w[2]);
+						Saturation.Ratio = Number(words[2]);
 					} else {
-						SaturationCorrection.GeneralRatio = Number(w[1]);
+						SaturationCorrection.GeneralRatio = Number(words[1]);
 					}
 					break;
 				case "show":
@@ -144,15 +144,15 @@ public class Tour {
 	}
 
 	// pin NAME X Y Z YAW FOV [first] [travel] [keepfov] [level LEVEL]
-	void AddPin(string[] w) {
-		Vector3 position = new Vector3(Number(w[2]), Number(w[3]), Number(w[4]));
-		float yaw = Number(w[5]), fieldOfView = Number(w[6]);
-		List<string> flags = w.Skip(7).ToList();
+	void AddPin(string[] words) {
+		Vector3 position = new Vector3(Number(words[2]), Number(words[3]), Number(words[4]));
+		float yaw = Number(words[5]), fieldOfView = Number(words[6]);
+		List<string> flags = words.Skip(7).ToList();
 		int level = flags.IndexOf("level");
-		if (Pins.ContainsKey(w[1]) || level >= 0 && level + 1 >= flags.Count) {
+		if (Pins.ContainsKey(words[1]) || level >= 0 && level + 1 >= flags.Count) {
 			throw new FormatException();
 		}
-		GameObject pinObject = new GameObject(w[1]);
+		GameObject pinObject = new GameObject(words[1]);
 		pinObject.transform.parent = _graphObject.transform;
 		pinObject.transform.position = position;
 		pinObject.transform.eulerAngles = new Vector3(0, yaw, 0);
@@ -164,7 +164,7 @@ public class Tour {
 		if (level >= 0) {
 			pinObject.AddComponent<SceneSwitcherPin>().Level = flags[level + 1];
 		}
-		Pins.Add(w[1], pin);
+		Pins.Add(words[1], pin);
 	}
 
 	// Activates the scene: the main camera, the graph with its pins, the aerial and ground-plane cameras
